@@ -15,7 +15,7 @@ public class TICServiceFinderTest
         {
             "{'a':{'schema':'http','host':'alpha','port':'8080','local_path':'/tic'},'b':{'schema':'https','host':'beta','port':'443','local_path':'/'}}",
             "{not json",
-            "{'d':{'schema':'http','host':'gamma','port':'80'},'e':{'schema':'http','host':'a,b','port':'80','local_path':'/'}}",
+            "{'d':{'schema':'http','host':'gamma','port':'80'},'e':{'schema':'http','host':'h','port':'x','local_path':'/'},'f':{'schema':'http','host':'h','port':'80','local_path':'/a,b'}}",
         })) { IsBackground = true }.Start();
         Thread.Sleep(1000);
         TICServiceFinder.Find(out servers);
