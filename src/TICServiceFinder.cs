@@ -35,10 +35,17 @@ namespace Torritix.ToadBI.TICServerDiscovery
             DiscoveryClient discoveryClient = new DiscoveryClient(new UdpDiscoveryEndpoint());
             FindCriteria criteria = new FindCriteria();
 
-            FindResponse discResponse = discoveryClient.Find(criteria);
-            // Find blocks until the discovery search completes, so closing the client here is
-            // after all responses arrived.
-            discoveryClient.Close();
+            FindResponse discResponse;
+            try
+            {
+                discResponse = discoveryClient.Find(criteria);
+            }
+            finally
+            {
+                // Find blocks until the discovery search completes, so closing the client here is
+                // after all responses arrived.
+                discoveryClient.Close();
+            }
 
             if (discResponse.Endpoints.Count == 0)
                 return ret;

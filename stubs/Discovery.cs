@@ -1,4 +1,4 @@
-// Stand-in for the framework's WS-Discovery client, whose Mono build never reads the replies to its probe.
+// Stand-in for the framework's WS-Discovery client, whose Mono build never reads its probe's replies.
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
