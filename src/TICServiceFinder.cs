@@ -10,7 +10,6 @@ namespace Torritix.ToadBI.TICServerDiscovery
 {
     public class TICServiceFinder
     {
-        private static List<string> _finderResult;
         private static readonly string PREFIX = "/discovery/tic/";
 
         /// <summary>
@@ -21,10 +20,10 @@ namespace Torritix.ToadBI.TICServerDiscovery
         {
             servers = "";
 
-            _finderResult = FindService();
-            if (_finderResult != null)
+            List<string> finderResult = FindService();
+            if (finderResult != null)
             {
-                servers = string.Join(",", _finderResult);
+                servers = string.Join(",", finderResult);
             }
         }
 
